@@ -465,7 +465,7 @@ public class Player : MonoBehaviour
     IEnumerator IntroSkyMessage()
     {
         yield return new WaitForSeconds(3.0f);
-        if (StoryMsgs && GameState.Instance().mCurrentState == CurrentGameState.GS_MainMenu)
+        if (StoryMsgs && GameState.Instance().mCurrentState == CurrentGameState.GS_IntroScreen)
         {
             AddSkyMessage(StoryMsgs.GetRandomMessage(), 7.0f, 0, 0.5f, new Vector3(311, 204, 163), SkyMessageTemplate_Intro);
         }
@@ -1244,13 +1244,13 @@ public class Player : MonoBehaviour
     private void GiveExtraPoints(int points)
     {
         float stageMultiplier = Stage() + 1;
-        // Extra points are multiplied by stage number + 1, but the score itself only gets the raw
-        // points through AddPoints. mExtraPoints and mScore therefore diverge from stage 1 onward.
+        // Extra points are multiplied by stage number + 1; the score gets the same points that are
+        // shown, through AddPoints.
         int totalPoints = (int)(points * stageMultiplier);
 
         mExtraPoints += totalPoints;
 
-        AddPoints(points);
+        AddPoints(totalPoints);
 
         base.GetComponent<RaceTheSunHUD>().AddFloatingText(new Vector2(0.5f, 0.4f), "+" + (totalPoints * mStatsTemplate.GetScoreMultiplier(mStats)));
     }

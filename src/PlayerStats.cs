@@ -518,8 +518,8 @@ public class PlayerStats : MonoBehaviour
 		SetPlayerStatLevel(stats, stats.Level + 1);
 		stats.mPendingLevelup = false;
 
-		// TimePlayed is divided by 60 to get minutes. For example, 150 gives 2.
-		int playedMinutes = stats.mStatsTotals[(int)PlayerStatType.TimePlayed] / 60;
+		// SecondsPlayed is divided by 60 to get minutes. For example, 150 gives 2.
+		int playedMinutes = stats.mStatsTotals[(int)PlayerStatType.SecondsPlayed] / 60;
 		Analytics.TrackEvent("Gameplay", "Reached_Level_" + stats.Level, "Total_Minutes_Played", playedMinutes);
 		Analytics.TrackPageView("Reached_Level_" + stats.Level);
 

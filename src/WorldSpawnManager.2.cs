@@ -713,7 +713,7 @@ public class WorldSpawnManager : MonoBehaviour
         }
 
         Powerup pup = info.Prefab.GetComponent<Powerup>();
-        if (pup != null && pup.mType == PowerupType.Health)
+        if (pup != null && pup.mType == Powerup.PowerupType.PT_Boost)
         {
             if (GameState.Instance().GetRotationPct() < 0.15f)
             {

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum HintType
+{
+	Steer,
+	Jump,
+	AvoidClouds,
+}
