@@ -114,7 +114,7 @@ public static class Program
 		Console.WriteLine($"render: fog {RenderSettings.fog}, fog colour {RenderSettings.fogColor}, ambient {RenderSettings.ambientLight}");
 		foreach (GameObject g in Engine.SceneObjects().Where(g => g.activeInHierarchy && g.name.Contains(filter)).ToList())
 		{
-			string text = g.name + " " + g.transform.position;
+			string text = g.name + " " + g.transform.position + " rotation " + g.transform.eulerAngles;
 			TextMesh mesh = g.GetComponent<TextMesh>();
 			if (mesh) text += $" text \"{mesh.text}\"";
 			foreach (AudioSource a in g.components.OfType<AudioSource>())
