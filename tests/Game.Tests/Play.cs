@@ -10,7 +10,8 @@ using Xunit;
 /// <summary>Starts the game as the start program does, each time with its own prefs file, and drives it by its commands.</summary>
 public static class Play
 {
-	public static GameState Start(string prefsFile = null, RuntimePlatform platform = RuntimePlatform.WindowsPlayer, int width = 1280, int height = 800)
+	/// <summary>A clear track has no buildings and spawns no powerups, so a test places what it meets.</summary>
+	public static GameState Start(string prefsFile = null, RuntimePlatform platform = RuntimePlatform.WindowsPlayer, int width = 1280, int height = 800, bool clearTrack = false)
 	{
 		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", prefsFile ?? Path.GetTempFileName());
 		typeof(SaveGame).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
@@ -19,8 +20,39 @@ public static class Play
 		Screen.width = width;
 		Screen.height = height;
 		GameState state = Scene.Build();
+		if (clearTrack)
+		{
+			state.mSpawnManagerPrefab.mStartBuildingsPerChunk = 0;
+			state.mSpawnManagerPrefab.mPowerupDistanceFrequency = float.MaxValue;
+		}
 		Run(2);
 		return state;
+	}
+
+	/// <summary>Clicks PLAY and flies until the intro is over.</summary>
+	public static GameState StartRound(bool clearTrack = true, string prefsFile = null)
+	{
+		GameState state = Start(prefsFile, clearTrack: clearTrack);
+		Do("run 30", "click PLAY");
+		Until(() => state.mPlayer.Distance() > 400);
+		return state;
+	}
+
+	/// <summary>Puts a copy of a prefab on the ground, ahead of the ship and to its side (+z).</summary>
+	public static GameObject PlaceAhead(GameObject prefab, float ahead, float side = 0f)
+	{
+		Vector3 p = GameState.Instance().mPlayer.transform.position;
+		return (GameObject)UnityEngine.Object.Instantiate(prefab, new Vector3(p.x + ahead, 0, p.z + side), prefab.transform.rotation);
+	}
+
+	public static GameObject Tower => GameState.Instance().spawnManager.BuildingClasses[0].BuildingStyles[0].Prefab;
+
+	public static GameObject PowerupPrefab(int index) => GameState.Instance().spawnManager.mPowerupPrefabs[index].Prefab;
+
+	public static int RoundStat(PlayerStatType type)
+	{
+		Player p = GameState.Instance().mPlayer;
+		return p.mStatsTemplate.GetStat(p.Stats(), type, false);
 	}
 
 	public static void Run(int frames) => Do("run " + frames);
@@ -56,4 +88,7 @@ public static class Play
 
 	public static T Private<T>(object target, string field) =>
 		(T)target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+
+	public static object Call(object target, string method, params object[] args) =>
+		target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
 }
