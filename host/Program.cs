@@ -123,6 +123,7 @@ public static class Program
 				a.oneShots.RemoveAll(s => s.end <= Time.realtimeSinceStartup);
 				foreach (var s in a.oneShots) text += " one-shot " + s.clip.name;
 			}
+			if (g.GetComponent<Camera>()) text += " view " + g.GetComponent<Camera>().rect;
 			if (g.renderer) text += " renderer " + (g.renderer.enabled ? "on" : "off");
 			if (g.collider) text += " collider " + (g.collider.enabled ? "on" : "off");
 			Console.WriteLine(text);

@@ -46,6 +46,7 @@ namespace UnityEngine
 		static Matrix4x4 mMatrix;
 		static readonly Stack<Vector2> groups = new Stack<Vector2>();
 		static string nextName, focused;
+		static bool clickUsed;
 
 		internal static void Reset()
 		{
@@ -53,7 +54,11 @@ namespace UnityEngine
 			BeginFrame();
 		}
 
-		internal static void BeginFrame() => BeginCall();
+		internal static void BeginFrame()
+		{
+			clickUsed = false;
+			BeginCall();
+		}
 
 		internal static void BeginCall()
 		{
@@ -82,10 +87,10 @@ namespace UnityEngine
 
 		static bool Pressed(Rect r)
 		{
-			if (!Input.GetMouseButtonDown(0)) return false;
+			if (!Input.GetMouseButtonDown(0) || clickUsed) return false;
 			Vector3 p = matrix.inverse.MultiplyPoint(new Vector3(Engine.mouse.x, Engine.mouse.y, 0));
 			Vector2 o = groups.Peek();
-			return r.Contains(new Vector2(p.x - o.x, p.y - o.y));
+			return clickUsed = r.Contains(new Vector2(p.x - o.x, p.y - o.y));
 		}
 
 		public static void BeginGroup(Rect position)

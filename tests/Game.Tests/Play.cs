@@ -72,6 +72,13 @@ public static class Play
 		}
 	}
 
+	/// <summary>Presses a key that the game reads in its physics step, in a frame that has one.</summary>
+	public static void PressForPhysics(string key)
+	{
+		while (Time.frameTime + Time.timeScale / 60f - Time.fixedTime < Time.fixedDeltaTime) Engine.Step();
+		Do("press " + key);
+	}
+
 	public static bool Shows(string text) => Engine.Drawn.Any(d => d.text == text);
 
 	public static bool ShowsStart(string text) => Engine.Drawn.Any(d => d.text != null && d.text.StartsWith(text));
