@@ -335,16 +335,17 @@ public static class Scene
 
 	static void Stats(PlayerStats stats)
 	{
+		// Each level has as many objectives as the daily set: a save's objective states load into an array of that size.
 		stats.mLevelDefs = new[]
 		{
 			new PlayerLevelDefinition { mItemUnlock = ItemID.None, Objectives = new[] {
-				Objective(PlayerStatType.Score, 5000, false), Objective(PlayerStatType.CoinsCollected, 3, false) } },
+				Objective(PlayerStatType.Score, 5000, false), Objective(PlayerStatType.CoinsCollected, 3, false), Objective(PlayerStatType.RoundsPlayed, 2, true) } },
 			new PlayerLevelDefinition { mItemUnlock = ItemID.Ability_JumpMaster, Objectives = new[] {
-				Objective(PlayerStatType.RegionsCleared, 1, false), Objective(PlayerStatType.RoundsPlayed, 3, true) } },
+				Objective(PlayerStatType.RegionsCleared, 1, false), Objective(PlayerStatType.CoinsCollected, 10, true), Objective(PlayerStatType.RoundsPlayed, 3, true) } },
 			new PlayerLevelDefinition { mItemUnlock = ItemID.Ability_Magnet, Objectives = new[] {
-				Objective(PlayerStatType.CoinsCollected, 20, true), Objective(PlayerStatType.JumpPowerupsUsed, 2, true) } },
+				Objective(PlayerStatType.CoinsCollected, 20, true), Objective(PlayerStatType.JumpPowerupsUsed, 2, true), Objective(PlayerStatType.SpeedBoosts_Collected, 2, false) } },
 			new PlayerLevelDefinition { mItemUnlock = ItemID.None, Objectives = new[] {
-				Objective(PlayerStatType.SunsetsReached, 1, true), Objective(PlayerStatType.Regions_NoCollisions, 2, true) } },
+				Objective(PlayerStatType.SunsetsReached, 1, true), Objective(PlayerStatType.Regions_NoCollisions, 2, true), Objective(PlayerStatType.Score, 20000, false) } },
 		};
 		stats.mItemDefs = new[]
 		{
