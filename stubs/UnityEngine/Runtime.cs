@@ -110,9 +110,11 @@ namespace UnityEngine
 		{
 			if (loaded == null)
 			{
-				loaded = File.Exists(FilePath)
-					? File.ReadAllLines(FilePath).Select(l => l.Split('\t')).Where(p => p.Length == 2).ToDictionary(p => p[0], p => int.Parse(p[1]))
-					: new Dictionary<string, int>();
+				loaded = new Dictionary<string, int>();
+				foreach (string[] pair in File.Exists(FilePath) ? File.ReadAllLines(FilePath).Select(l => l.Split('\t')) : new string[0][])
+				{
+					if (pair.Length == 2) loaded[pair[0]] = int.Parse(pair[1]);
+				}
 			}
 			return loaded;
 		}
