@@ -24,6 +24,7 @@ public class PlaneShadow : MonoBehaviour
 		{
 			mShadowObj = new GameObject(name + " Shadow");
 			mShadowObj.AddComponent<MeshRenderer>();
+			mShadowObj.transform.parent = transform;
 		}
 		return mShadowObj;
 	}

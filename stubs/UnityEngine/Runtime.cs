@@ -60,7 +60,7 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None, Return, Escape, Space, Minus, Equals, S, J, L, R,
+		Return, Escape, Space, Minus, Equals, S, J, L, R,
 		KeypadMinus, KeypadPlus, UpArrow, DownArrow, RightArrow, LeftArrow, LeftShift, Mouse0,
 	}
 

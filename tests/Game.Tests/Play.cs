@@ -11,8 +11,9 @@ using Xunit;
 public static class Play
 {
 	/// <summary>A clear track has no buildings and spawns no powerups, so a test places what it meets.</summary>
-	public static GameState Start(string prefsFile = null, RuntimePlatform platform = RuntimePlatform.WindowsPlayer, int width = 1280, int height = 800, bool clearTrack = false)
+	public static GameState Start(string prefsFile = null, RuntimePlatform platform = RuntimePlatform.WindowsPlayer, int width = 1280, int height = 800, bool clearTrack = false, int day = -1)
 	{
+		typeof(GameState).GetField("DateCode", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, day);
 		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", prefsFile ?? Path.GetTempFileName());
 		typeof(SaveGame).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		Engine.Reset();
@@ -30,9 +31,9 @@ public static class Play
 	}
 
 	/// <summary>Clicks PLAY and flies until the intro is over.</summary>
-	public static GameState StartRound(bool clearTrack = true, string prefsFile = null)
+	public static GameState StartRound(bool clearTrack = true, string prefsFile = null, int day = -1)
 	{
-		GameState state = Start(prefsFile, clearTrack: clearTrack);
+		GameState state = Start(prefsFile, clearTrack: clearTrack, day: day);
 		Do("run 30", "click PLAY");
 		Until(() => state.mPlayer.Distance() > 400);
 		return state;

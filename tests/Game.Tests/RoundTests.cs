@@ -52,9 +52,8 @@ public class RoundTests
 
 	static string Layout(int day)
 	{
-		typeof(GameState).GetField("DateCode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, day);
 		UnityEngine.Random.seed = 1;
-		Play.Start();
+		Play.Start(day: day);
 		Play.Run(60);
 		return string.Join(";", Engine.SceneObjects().Where(g => g.tag == "buildings" && g.transform.position.y == 0).Select(g => g.name + g.transform.position));
 	}
@@ -66,7 +65,20 @@ public class RoundTests
 		Assert.Contains("Building", first);
 		Assert.Equal(first, Layout(100));
 		Assert.NotEqual(first, Layout(101));
-		Layout(System.DateTime.Now.DayOfYear);
+	}
+
+	[Fact]
+	public void CloudsComeOnACloudyLaterStageOnly()
+	{
+		int day = Enumerable.Range(1, 365).First(d => { UnityEngine.Random.seed = d + 2; return UnityEngine.Random.Range(0f, 1f) > 0.5f; });
+		GameState state = Play.StartRound(day: day);
+		System.Func<bool> clouds = () => GameObject.Find("Cloud0") || GameObject.Find("Cloud1");
+		Play.Until(() =>
+		{
+			Assert.False(clouds() && state.mPlayer.Stage() < 2);
+			return state.mPlayer.Stage() == 2;
+		}, 6000);
+		Play.Until(clouds, 600);
 	}
 
 	[Fact]
