@@ -41,14 +41,14 @@ namespace UnityEngine
 		public static void LogError(object message) => Console.WriteLine("Error: " + message);
 	}
 
-	public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, WindowsWebPlayer, OSXWebPlayer, IPhonePlayer }
+	public enum RuntimePlatform { WindowsPlayer, WindowsWebPlayer, IPhonePlayer }
 
 	public static class Application
 	{
 		public static RuntimePlatform platform = RuntimePlatform.WindowsPlayer;
 		public static int targetFrameRate;
 		public static bool isPlaying => true;
-		public static bool isWebPlayer => platform == RuntimePlatform.WindowsWebPlayer || platform == RuntimePlatform.OSXWebPlayer;
+		public static bool isWebPlayer => platform == RuntimePlatform.WindowsWebPlayer;
 		public static void OpenURL(string url) => Console.WriteLine("OpenURL: " + url);
 		public static void ExternalEval(string script) => Console.WriteLine("ExternalEval: " + script);
 	}

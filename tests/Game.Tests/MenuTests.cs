@@ -120,7 +120,8 @@ public class MenuTests
 	public void DebugToolsAndKeys()
 	{
 		GameState state = Play.StartRound();
-		Assert.True(Play.ShowsStart("fps: ") && Play.ShowsStart("Max frame time: "));
+		Assert.Contains(Engine.Drawn, d => d.text != null && d.text.StartsWith("fps: "));
+		Assert.Contains(Engine.Drawn, d => d.text != null && d.text.StartsWith("Max frame time: "));
 		Play.PressForPhysics("S");
 		Assert.True(Play.Private<float>(state.mPlayer, "mPowerupBoostTimeLeft") > 0);
 		Play.PressForPhysics("J");

@@ -82,8 +82,6 @@ public static class Play
 
 	public static bool Shows(string text) => Engine.Drawn.Any(d => d.text == text);
 
-	public static bool ShowsStart(string text) => Engine.Drawn.Any(d => d.text != null && d.text.StartsWith(text));
-
 	public static string Output(Action action)
 	{
 		TextWriter old = Console.Out;
