@@ -36,6 +36,7 @@ public class MusicGenerator : MonoBehaviour
 	
 	  private WorldSpawnManager mSpawnManager;
 	  private Vector3 mLastPlayerPos;
+	  private int mFadeCount;
 	
 	  public StageMelodyInfo[] allStageMelodyInfo;
 	
@@ -95,22 +96,24 @@ public class MusicGenerator : MonoBehaviour
 			float chunkStartDist = cX * chunkSize;
 			
 			ProcessPlayerMovement(mLastPlayerPos, player.transform.position, player.transform.position.x - chunkStartDist, chunkSize);
+			mLastPlayerPos = player.transform.position;
 					
 		}
 		
 	}
 	
 	//FADE MUSIC
+	// A new fade takes over from the one running, which then stops writing the volume.
 	void FadeMusic(float targetVolume, float fadeTime)
 	{
-		StartCoroutine(FadeMusicInternal( targetVolume, fadeTime));	
+		StartCoroutine(FadeMusicInternal( targetVolume, fadeTime, ++mFadeCount));	
 	}
-	IEnumerator FadeMusicInternal(float targetVolume, float fadeTime)
+	IEnumerator FadeMusicInternal(float targetVolume, float fadeTime, int fade)
 	{
 		float start = source.volume;
 		float timeLeft = fadeTime;
 
-		while(timeLeft > 0f)
+		while(timeLeft > 0f && fade == mFadeCount)
 		{
 			// Linear fade, e.g. from 0.5 to 0 over 1 s gives 0.375 after 0.25 s. A fadeTime of 0
 			// skips the loop and sets the target directly.
@@ -122,7 +125,8 @@ public class MusicGenerator : MonoBehaviour
 			yield return new WaitForEndOfFrame();
 		}
 		
-		source.volume = targetVolume;
+		if(fade == mFadeCount)
+			source.volume = targetVolume;
 	}
 
 	

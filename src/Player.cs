@@ -440,7 +440,7 @@ public class Player : MonoBehaviour
         // Tear down the audio layer of the old round and put a new one in place.
         if (mMusicGenerator)
         {
-            Destroy(mMusicGenerator);
+            Destroy(mMusicGenerator.gameObject);
         }
 
         if (mMusicGeneratorPrefab)

@@ -46,6 +46,7 @@ public class RoundTests
 		Play.Until(() => Play.Shows("PLAY AGAIN"), 600);
 		Play.Do("click PLAY AGAIN", "run 2");
 		Assert.Equal(CurrentGameState.GS_Playing, state.mCurrentState);
+		Assert.Single(Engine.SceneObjects(), g => g.name == "MusicGenerator");
 		Assert.Equal(0, player.Score());
 		Assert.Equal(2, player.mStatsTemplate.GetStat(player.Stats(), PlayerStatType.RoundsPlayed, true));
 	}

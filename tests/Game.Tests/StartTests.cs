@@ -35,6 +35,18 @@ public class StartTests
 	}
 
 	[Fact]
+	public void PlayDuringTheIntroFadeFadesTheMusicOutForGood()
+	{
+		Play.Start(clearTrack: true);
+		Play.Do("run 30", "click PLAY");
+		AudioSource music = GameObject.Find("MusicGenerator").GetComponent<AudioSource>();
+		Play.Until(() => music.volume == 0f, 300);
+		Play.Run(30);
+		Assert.Equal("IntroTrack", music.clip.name);
+		Assert.Equal(0f, music.volume);
+	}
+
+	[Fact]
 	public void StringLookupKeepsTheFirstOfTwoSameNames()
 	{
 		string file = Path.Combine(System.AppContext.BaseDirectory, "Resources", "Strings.xml");
