@@ -335,7 +335,6 @@ public static class Scene
 
 	static void Stats(PlayerStats stats)
 	{
-		// Each level has as many objectives as the daily set: a save's objective states load into an array of that size.
 		stats.mLevelDefs = new[]
 		{
 			new PlayerLevelDefinition { mItemUnlock = ItemID.None, Objectives = new[] {

@@ -211,6 +211,11 @@ public class PlayerStats : MonoBehaviour
 	bool SerializeStats(PlayerCurrentStats stats, bool save)
 	{
 		SerializeItem(ref stats.Level, "Stats.Level", save, 1);
+		if (!save)
+		{
+			// Size the objective states for the loaded level before they are read.
+			SetPlayerStatLevel(stats, stats.Level);
+		}
 
 		var statNames = Enum.GetNames(typeof(PlayerStatType));
 
@@ -273,9 +278,7 @@ public class PlayerStats : MonoBehaviour
 		UnityEngine.Random.seed = GameState.GetDateSeed();
 		//Check to see how many daily objectives we should be using
 		int numObjectives = 0;
-		// Counts the non-empty collections, but the fill loop below walks the first numObjectives
-		// collections by index. An empty collection sitting before a filled one therefore shifts
-		// which ones are used.
+		// Counts the non-empty collections; the fill loop below skips the empty ones.
 		for (int i = 0; i < mDailyObjectiveDefs.Length; i++)
 		{
 			if (mDailyObjectiveDefs[i].mParms.Length > 0)
@@ -284,7 +287,8 @@ public class PlayerStats : MonoBehaviour
 			}
 		}
 		mDailyObjectives = new PlayerObjective[numObjectives];
-		for (int i = 0; i < mDailyObjectives.Length; i++)
+		int dailyIdx = 0;
+		for (int i = 0; i < mDailyObjectiveDefs.Length; i++)
 		{
 			if (mDailyObjectiveDefs[i].mParms != null && mDailyObjectiveDefs[i].mParms.Length > 0)
 			{
@@ -296,7 +300,7 @@ public class PlayerStats : MonoBehaviour
 				// maxVal 20 the value falls in 10..19.
 				obj.mValue = UnityEngine.Random.Range(parms.minVal, parms.maxVal);
 				obj.mIsLifetimeTotal = false;
-				mDailyObjectives[i] = obj;
+				mDailyObjectives[dailyIdx++] = obj;
 			}
 		}
 

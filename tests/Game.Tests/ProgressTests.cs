@@ -105,6 +105,21 @@ public class ProgressTests
 	}
 
 	[Fact]
+	public void ASaveLoadsWhateverTheObjectiveCountAndEmptyDailySetsAreSkipped()
+	{
+		Play.Start(Prefs("Stats.Level\t5", "ObjectiveState_3\t1", "datecode\t" + GameState.GetDateSeed()));
+		PlayerStats rules = GameState.Instance().mPlayer.mStatsTemplate;
+		RandomObjectiveCollection[] daily = rules.mDailyObjectiveDefs;
+		rules.mDailyObjectiveDefs = new[] { new RandomObjectiveCollection { mParms = new RandomObjectiveParms[0] }, daily[0], daily[1], daily[2], daily[1] };
+		PlayerCurrentStats stats = new PlayerCurrentStats();
+		rules.InitializeStats(stats);
+		Assert.Equal(new[] { false, false, false, true }, stats.mObjectiveStates);
+		Assert.DoesNotContain(null, PlayerStats.mDailyObjectives);
+		rules.UpdateStat(stats, PlayerStatType.Collisions, 1);
+		Assert.Equal(1, rules.GetStat(stats, PlayerStatType.Collisions, false));
+	}
+
+	[Fact]
 	public void SavesFromAnotherVersionAreWipedAtFirstUseAndRWipesThem()
 	{
 		Play.Start(Prefs("gameversion\t5", "LocalHighscore\t999", "Stats.Level\t3"));
