@@ -37,8 +37,10 @@ public class SaveGame : MonoBehaviour
 	public static void SetInt(string key, int val, bool save = true)
 	{
 		init();
-		// The save flag is ignored; values reach disk only when Save is called.
+		// With the save flag off, the value reaches disk at the next Save call.
 		PlayerPrefs.SetInt(key, val);
+		if(save)
+			Save();
 	}
 
 	public static int GetInt(string key, int defaultVal)
@@ -54,8 +56,8 @@ public class SaveGame : MonoBehaviour
 
 	public static void ResetAll()
 	{
-		// This also removes the stored version, but initialized stays true, so the version is not
-		// written again until the next run.
+		// The stored version is written again, so the next run keeps what is saved after this.
 		PlayerPrefs.DeleteAll();
+		PlayerPrefs.SetInt("gameversion", globalSaveVersion);
 	}
 }

@@ -126,10 +126,17 @@ public class ProgressTests
 		Assert.Equal(0, GameState.Instance().mPlayer.BestScore());
 		Assert.Equal(1, GameState.Instance().mPlayer.Stats().Level);
 
-		GameState state = Play.StartRound(prefsFile: Prefs("LocalHighscore\t999"));
+		string prefs = Prefs("LocalHighscore\t999");
+		GameState state = Play.StartRound(prefsFile: prefs);
 		Assert.Equal(999, PlayerPrefs.GetInt("LocalHighscore"));
 		Play.Do("hold R", "run 3", "release R");
 		Assert.Equal(0, PlayerPrefs.GetInt("LocalHighscore"));
+
+		// What is saved after the wipe is kept by the next run.
+		state.mPlayer.mStatsTemplate.UpdateStat(state.mPlayer.Stats(), PlayerStatType.Collisions, 1);
+		Engine.Quit();
+		Play.Start(prefs);
+		Assert.Equal(1, GameState.Instance().mPlayer.mStatsTemplate.GetStat(GameState.Instance().mPlayer.Stats(), PlayerStatType.Collisions, true));
 	}
 
 	[Fact]
