@@ -717,9 +717,8 @@ public class RaceTheSunHUD : MonoBehaviour
             SelectAbility (curAbility, 0, false);
           
           ItemUnlock unlock = mPlayer.mStatsTemplate.GetItemUnlock (mPlayer.mStatsTemplate.mAbilityDefs [curAbility].Item);
-          // This assigns to the component's inherited name property, which renames the GameObject.
-          name = unlock.mItemName;
-          mGuiTooltip = name + ": " + mPlayer.mStatsTemplate.mAbilityDefs [curAbility].Description;
+          if (unlock != null)
+            mGuiTooltip = unlock.mItemName + ": " + mPlayer.mStatsTemplate.mAbilityDefs [curAbility].Description;
         }
         
         GUI.DrawTexture (abilityRect, t); // just handle all rect stuff inside the button drawing function here...

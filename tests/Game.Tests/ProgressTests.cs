@@ -161,6 +161,14 @@ public class ProgressTests
 		ClickImage("MagnetIcon");
 		Assert.True(rules.IsAbilityActive(player.Stats(), ItemID.Ability_Magnet));
 		Assert.False(rules.IsAbilityActive(player.Stats(), ItemID.Ability_JumpMaster));
+		// Hovering the slots, the second holding an ability that has no unlock entry: a tooltip, and no renaming.
+		rules.SetAbilityActive(player.Stats(), 2, 1, true);
+		Play.Run(1);
+		Rect slot = Engine.Drawn.Last(d => d.text == "MagnetIcon").rect;
+		Play.Do($"mouse {slot.x + 10} {slot.y + 10}", "run 1");
+		Assert.True(Play.Shows("Magnet: Bigger pickup range"));
+		Assert.Equal("Player", player.name);
+		rules.SetAbilityActive(player.Stats(), 2, 1, false);
 		object[] args = { 0, 0 };
 		GameObject coins = (GameObject)state.spawnManager.GetType().GetMethod("GetRandomPowerup", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(state.spawnManager, args);
 		Assert.All(coins.GetComponentsInChildren<CapsuleCollider>(), c => Assert.Equal(20f, c.radius));
