@@ -1026,12 +1026,13 @@ public class RaceTheSunHUD : MonoBehaviour
   {
     mEmailState = EmailSignupState.WaitingForServer;
 
-    string url = "http://studio.example/mail/subscribe_service.php?" + 
-      "password=YOUR_PASSWORD" + 
-      "&email=" + WWW.EscapeURL (emailString) +
-      "&list_ids=2";
+    // The fields go in the posted form, not in the URL.
+    WWWForm form = new WWWForm ();
+    form.AddField ("password", "YOUR_PASSWORD");
+    form.AddField ("email", emailString);
+    form.AddField ("list_ids", "2");
     
-    WWW www = new WWW (url);
+    WWW www = new WWW ("http://studio.example/mail/subscribe_service.php", form);
     yield return www;
     
     if (www.error == null)

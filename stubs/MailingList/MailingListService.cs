@@ -1,6 +1,6 @@
 // Stand-in for the studio's mailing-list web service (subscribe_service.php). It listens on 127.0.0.1 and
-// takes the request as a web proxy receives it (the game is pointed at it with http_proxy): the query's
-// password, email and list_ids; it keeps the subscribed addresses and answers in plain text.
+// takes the request as a web proxy receives it (the game is pointed at it with http_proxy): the posted
+// form's password, email and list_ids; it keeps the subscribed addresses and answers in plain text.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,9 +49,17 @@ public class MailingListService
 		{
 			StreamReader reader = new StreamReader(stream, Encoding.ASCII);
 			string[] requestLine = (reader.ReadLine() ?? string.Empty).Split(' ');
-			while (!string.IsNullOrEmpty(reader.ReadLine()))
+			int length = 0;
+			string header;
+			while (!string.IsNullOrEmpty(header = reader.ReadLine()))
 			{
+				if (header.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+				{
+					length = int.Parse(header.Substring("Content-Length:".Length).Trim());
+				}
 			}
+			char[] form = new char[length];
+			reader.ReadBlock(form, 0, length);
 			int status = 200;
 			string body;
 			Uri uri;
@@ -62,7 +70,7 @@ public class MailingListService
 			}
 			else
 			{
-				body = Subscribe(uri.Query);
+				body = Subscribe(new string(form));
 			}
 			byte[] content = Encoding.UTF8.GetBytes(body);
 			string head = $"HTTP/1.1 {status} {(status == 200 ? "OK" : "Not Found")}\r\nContent-Type: text/plain\r\nContent-Length: {content.Length}\r\nConnection: close\r\n\r\n";
@@ -71,10 +79,10 @@ public class MailingListService
 		}
 	}
 
-	string Subscribe(string query)
+	string Subscribe(string form)
 	{
 		var values = new Dictionary<string, string>();
-		foreach (string pair in query.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries))
+		foreach (string pair in form.Split('&', StringSplitOptions.RemoveEmptyEntries))
 		{
 			string[] kv = pair.Split('=', 2);
 			values[WebUtility.UrlDecode(kv[0])] = kv.Length > 1 ? WebUtility.UrlDecode(kv[1]) : string.Empty;

@@ -125,16 +125,24 @@ namespace UnityEngine
 		public static void Save() => File.WriteAllLines(FilePath, Values().Select(p => p.Key + "\t" + p.Value));
 	}
 
-	/// <summary>A GET request run in the background; a coroutine that yields it waits until it is done.</summary>
+	/// <summary>The fields of a form that a WWW request posts.</summary>
+	public class WWWForm
+	{
+		internal readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+
+		public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value));
+	}
+
+	/// <summary>A form posted in the background; a coroutine that yields it waits until it is done.</summary>
 	public class WWW
 	{
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
 		readonly Task<HttpResponseMessage> request;
 		string body;
 
-		public WWW(string url)
+		public WWW(string url, WWWForm form)
 		{
-			request = client.GetAsync(url);
+			request = client.PostAsync(url, new FormUrlEncodedContent(form.fields));
 		}
 
 		public bool isDone => request.IsCompleted;
@@ -151,7 +159,5 @@ namespace UnityEngine
 		}
 
 		public string text => body ??= isDone && error == null ? request.Result.Content.ReadAsStringAsync().Result : string.Empty;
-
-		public static string EscapeURL(string s) => System.Net.WebUtility.UrlEncode(s);
 	}
 }
