@@ -842,6 +842,7 @@ public class WorldSpawnManager : MonoBehaviour
                     // Row steps by 2 and wraps within rows*2 so it stays an even building row
                     // inside the chunk.
                     row = (row + 2) % (mChunkRows * 2);
+                    numChunkCols = 0;
                 }
                 if (numSearches == numCells)
                 {
@@ -860,6 +861,10 @@ public class WorldSpawnManager : MonoBehaviour
                 StartCoroutine(ManageObjectCollision(recycledBuilding.mBuildingInstance));
 
                 mChunks[chunkIndex].mBuildings.Push(recycledBuilding);
+            }
+            else
+            {
+                RecylceBuildingIntoPool(rowPool, ref recycledBuilding);
             }
         }
     }
