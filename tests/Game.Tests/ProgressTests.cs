@@ -168,7 +168,6 @@ public class ProgressTests
 		Play.Do($"mouse {slot.x + 10} {slot.y + 10}", "run 1");
 		Assert.True(Play.Shows("Magnet: Bigger pickup range"));
 		Assert.Equal("Player", player.name);
-		rules.SetAbilityActive(player.Stats(), 2, 1, false);
 		object[] args = { 0, 0 };
 		GameObject coins = (GameObject)state.spawnManager.GetType().GetMethod("GetRandomPowerup", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(state.spawnManager, args);
 		Assert.All(coins.GetComponentsInChildren<CapsuleCollider>(), c => Assert.Equal(20f, c.radius));
