@@ -197,8 +197,8 @@ public class MusicGenerator : MonoBehaviour
 				
 				//calculate number of chunks we are inside?
 				//=0 means we are in the start chunk
-				int ChunksToStageStart = -mSpawnManager.GetStageGridProgress();
-				float distToStageStart = (ChunksToStageStart-1) * chunkSize + (chunkSize - distIntoChunk);
+				int chunksToStageStart = -mSpawnManager.GetStageGridProgress();
+				float distToStageStart = (chunksToStageStart-1) * chunkSize + (chunkSize - distIntoChunk);
 				
 				float timeToStageStart = distToStageStart / vel;
 	
@@ -305,7 +305,7 @@ public class MusicGenerator : MonoBehaviour
 	
 	public void PlayerPassedGridSubdivision(int subDiv)
 	{
-		int starGridProgress = mSpawnManager.GetStageGridProgress();
+		int stageGridProgress = mSpawnManager.GetStageGridProgress();
 		
 		if(GameState.Instance().mCurrentState != CurrentGameState.GS_Playing)
 		{
@@ -318,10 +318,10 @@ public class MusicGenerator : MonoBehaviour
 		//-------------------------
 		// SELECT A NEW TRACK?
 		//--------------------------
-		if(starGridProgress >= 0) //in some new stage
+		if(stageGridProgress >= 0) //in some new stage
 		{
 			// && binds tighter: stage start with nothing playing, or any change of stage.
-			if(starGridProgress == 0 && !source.isPlaying || CurrentStage != newStage)
+			if(stageGridProgress == 0 && !source.isPlaying || CurrentStage != newStage)
 			{
 				source.volume = DefaultMusicVolume;
 				CurrentStage = newStage;

@@ -412,9 +412,9 @@ public class Player : MonoBehaviour
         Debug.Log("Player.ResetRound()");
         SetPlayerMessage(null);
         // These are stopped by name, which only affects coroutines started with their string
-        // names, as EndRound and LerpCameraFov do.
+        // names, as EndRound and LerpCameraAspect do.
         StopCoroutine("DoGameOverCameraSequence");
-        StopCoroutine("LerpCameraFOVInternal");
+        StopCoroutine("LerpCameraAspectInternal");
 
         transform.position = startPoint.position;
         transform.rotation = startPoint.rotation;
@@ -455,7 +455,7 @@ public class Player : MonoBehaviour
         // point.
         bDead = false;
 
-        mGryoWheel = 0;
+        mGyroWheel = 0;
         mStatsTemplate.ResetRound(mStats);
 
         // put the sky message on delay, otherwise it doesnt get rotated to the proper heading
@@ -537,7 +537,7 @@ public class Player : MonoBehaviour
 
     private bool bDoingIntro = false;
 
-    private float mGryoWheel;
+    private float mGyroWheel;
     private float mTurnAccel;
     private float mRoundStartTime;
 
@@ -682,7 +682,7 @@ public class Player : MonoBehaviour
                 {
                     float cameraRoll = clamp180(desiredRoll * 0.1f); //less roll
 
-                    cameraRoll += -mGryoWheel;
+                    cameraRoll += -mGyroWheel;
 
                     float camCurrentRoll = clamp180(mCamera.localRotation.eulerAngles.z);
                     float cameraRollDelta = cameraRoll - camCurrentRoll;
@@ -1034,7 +1034,7 @@ public class Player : MonoBehaviour
 
         mMusicGenerator.PlayerDied();
 
-        LerpCameraFov(mCameraDefaultAspect + 0.1f, 0.8f);
+        LerpCameraAspect(mCameraDefaultAspect + 0.1f, 0.8f);
     }
 
     void OnControllerColliderHit(ControllerColliderHit hit)
@@ -1134,9 +1134,8 @@ public class Player : MonoBehaviour
             case Powerup.PowerupType.PT_Boost:
                 mPowerupBoostTimeLeft = mPowerupBoostTime;
 
-                // The camera effect works on the camera's aspect, despite the FOV in the method
-                // name: boosts widen it by 0.4 over the default.
-                LerpCameraFov(mCameraDefaultAspect + 0.4f, 0.4f);
+                // Boosts widen the camera's aspect by 0.4 over the default.
+                LerpCameraAspect(mCameraDefaultAspect + 0.4f, 0.4f);
 
                 maxSpeedTarget = maxSpeedDefault * mPowerupBoostMaxSpeedScale;
                 EnabledBoosters(true);
@@ -1235,10 +1234,10 @@ public class Player : MonoBehaviour
     {
         // Reads the aspect before the squash, so the effect returns to the prior value even if
         // another lerp was running.
-        float currentFOV = this.mCamera.camera.aspect;
-        LerpCameraFov(currentFOV - 0.5f, 0.1f);
+        float currentAspect = this.mCamera.camera.aspect;
+        LerpCameraAspect(currentAspect - 0.5f, 0.1f);
         yield return new WaitForSeconds(0.5f);
-        LerpCameraFov(currentFOV, 0.5f);
+        LerpCameraAspect(currentAspect, 0.5f);
     }
 
     private void GiveExtraPoints(int points)
@@ -1288,7 +1287,7 @@ public class Player : MonoBehaviour
 
         if (!bDead)
         {
-            LerpCameraFov(mCameraDefaultAspect, 1.75f);
+            LerpCameraAspect(mCameraDefaultAspect, 1.75f);
         }
 
         if (mMusicGenerator)
@@ -1332,18 +1331,18 @@ public class Player : MonoBehaviour
         public float lerpTime;
     }
 
-    private void LerpCameraFov(float endVal, float lerpTime)
+    private void LerpCameraAspect(float endVal, float lerpTime)
     {
         // Stopping before starting ensures that only one aspect lerp ever drives the camera.
-        this.StopCoroutine("LerpCameraFOVInternal");
+        this.StopCoroutine("LerpCameraAspectInternal");
         LerpParms parms = new LerpParms();
         parms.endVal = endVal;
         parms.lerpTime = lerpTime;
 
-        this.StartCoroutine("LerpCameraFOVInternal",parms);
+        this.StartCoroutine("LerpCameraAspectInternal",parms);
     }
 
-    private IEnumerator LerpCameraFOVInternal(LerpParms parms)
+    private IEnumerator LerpCameraAspectInternal(LerpParms parms)
     {
         // Starts from the current aspect, so interrupted lerps continue smoothly from wherever
         // they stopped.

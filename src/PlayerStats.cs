@@ -560,9 +560,9 @@ public class PlayerStats : MonoBehaviour
 		stats.mThisRoundCompletedObjectives = new bool[objectiveCount];
 	}
 
-	public int GetStat(PlayerCurrentStats stats, PlayerStatType type, bool mLifetimeTotal)
+	public int GetStat(PlayerCurrentStats stats, PlayerStatType type, bool lifetimeTotal)
 	{
-		if (mLifetimeTotal)
+		if (lifetimeTotal)
 		{
 			return stats.mStatsTotals[(int)type];
 		}

@@ -654,14 +654,14 @@ public class RaceTheSunHUD : MonoBehaviour
     // Mouse coordinates are converted into virtual GUI space. They are unscaled first, then the
     // letterbox offset is removed, then flipped, because the Input origin is bottom-left and the
     // GUI origin is top-left.
-    Vector3 GUIMousePos = Input.mousePosition;
-    GUIMousePos.x /= guiScale;
-    GUIMousePos.y /= guiScale;
+    Vector3 guiMousePos = Input.mousePosition;
+    guiMousePos.x /= guiScale;
+    guiMousePos.y /= guiScale;
     
-    GUIMousePos.x -= safeRegionRect.x;
-    GUIMousePos.y -= safeRegionRect.y;
+    guiMousePos.x -= safeRegionRect.x;
+    guiMousePos.y -= safeRegionRect.y;
     
-    GUIMousePos.y = h - GUIMousePos.y;
+    guiMousePos.y = h - guiMousePos.y;
     
 
     
@@ -672,13 +672,13 @@ public class RaceTheSunHUD : MonoBehaviour
     mGuiTooltip = null;
     
     // then stuff to the right
-    bool hasAbilities = DrawAbilities(w, h, guiScale, GUIMousePos, doSelection);
+    bool hasAbilities = DrawAbilities(w, h, guiScale, guiMousePos, doSelection);
     
     // first stuff on the bottom right
     bool abilitySelectionShown = false;
     if (doSelection)
     {
-      abilitySelectionShown = DrawAbilitySelection (w, h, GUIMousePos);
+      abilitySelectionShown = DrawAbilitySelection (w, h, guiMousePos);
       if (! hasAbilities && abilitySelectionShown && mGuiTooltip == null)
           mGuiTooltip = "Select an ability to activate it.";
     }
@@ -730,7 +730,7 @@ public class RaceTheSunHUD : MonoBehaviour
     return (activeAbilityCount > 0);
   }
   
-  bool DrawAbilitySelection (float w, float h, Vector3 UIMousePos)
+  bool DrawAbilitySelection (float w, float h, Vector3 guiMousePos)
   {
     float x = AbilitiesXOffset + 750f;
     float y = h - 130f;
@@ -782,7 +782,7 @@ public class RaceTheSunHUD : MonoBehaviour
         // definition still advances x, so the gaps keep their positions.
         if (t)
         {
-          if (abilityRect.Contains (UIMousePos))
+          if (abilityRect.Contains (guiMousePos))
           {
             GUI.color = Color.gray;
             
@@ -811,8 +811,6 @@ public class RaceTheSunHUD : MonoBehaviour
 
   void DrawGameOverScreen(float screenW, float screenH)
   {
-      int x = 40;
-      
       int curScore = mPlayer.Score ();
       int curDist = (int)mPlayer.Distance ();
       int extraPoints = mPlayer.ExtraPoints();
@@ -821,11 +819,11 @@ public class RaceTheSunHUD : MonoBehaviour
       float gameoverH = 550.0f;
       float gameoverW = 550.0f; 
       
-      x = 70;
+      int top = 70;
       float hw = gameoverW * 0.5f;
       float cx = screenW / 2.0f;
       float x0 = cx - hw;
-      float y = x + PostGameStatsPos.y;
+      float y = top + PostGameStatsPos.y;
       GUI.Label (new Rect (x0, y, gameoverW, gameoverH), string.Empty, "GameOverBG");
   
   
@@ -878,8 +876,8 @@ public class RaceTheSunHUD : MonoBehaviour
   
   void DrawStatsOverlay (float screenW, float screenH)
   {
-    float y = -150;
-    float x = 70;
+    float x = -150;
+    float y = 70;
     
     int bestScore = mPlayer.BestScore ();
     int totalCoins = mPlayer.mStatsTemplate.GetStat (mPlayer.Stats(), PlayerStatType.CoinsCollected, true);
@@ -893,10 +891,10 @@ public class RaceTheSunHUD : MonoBehaviour
     
     float hw = statsW * 0.5f;
     
-    float x0 = y + hw;
+    float x0 = x + hw;
     
-    float x1 = y;
-    float y1 = x;
+    float x1 = x;
+    float y1 = y;
     
     GUI.Label (new Rect (x1, y1, statsW, statsH), string.Empty, "StatsScreenBG");
     GUI.Label (new Rect (x0 - 200f, y1 + 15.0f, 400.0f, 50.0f), "STATS", "GuiLarge");

@@ -210,20 +210,20 @@ public class WorldSpawnManager : MonoBehaviour
                     int totalSpace = x * z;
                     pi.mSpacesToOccupy = new GridPoint[totalSpace];
                     // point builder
-                    int x0 = 0 - (int)z / 2;
-                    int z0 = 0 - (int)x / 2;
+                    int col = 0 - (int)z / 2;
+                    int row = 0 - (int)x / 2;
 
                     int ind = 0;
                     for (int outerI = 0; outerI < x; ++outerI)
                     {
-                        x0 = 0 - (int)z / 2;
+                        col = 0 - (int)z / 2;
                         for (int innerI = 0; innerI < z; ++innerI)
                         {
-                            pi.mSpacesToOccupy[ind] = new GridPoint(z0, x0);
-                            x0++;
+                            pi.mSpacesToOccupy[ind] = new GridPoint(row, col);
+                            col++;
                             ind++;
                         }
-                        z0++;
+                        row++;
                     }
 
                 }
@@ -239,22 +239,22 @@ public class WorldSpawnManager : MonoBehaviour
             numBuildingStyles = Mathf.Max(numBuildingStyles, BuildingClasses[i].BuildingStyles.Length);
         }
 
-        ArrayList preSaveList = new ArrayList(numBuildingStyles);
+        ArrayList styleChoices = new ArrayList(numBuildingStyles);
         for (int i = 0; i < numBuildingStyles; ++i)
         {
-            preSaveList.Add(i);
+            styleChoices.Add(i);
         }
 
-        int numSaves = 3;
+        int numChosenStyles = 3;
         // Exactly three styles are drawn without replacement, so at least three style slots must
         // exist across the building classes.
         chosenBuildingStyles = new int[3];
 
-        for (int i = 0; i < numSaves; ++i)
+        for (int i = 0; i < numChosenStyles; ++i)
         {
-            int rand = UnityEngine.Random.Range(0, preSaveList.Count);
-            chosenBuildingStyles[i] = (int)preSaveList[rand];
-            preSaveList.RemoveAt(rand);
+            int rand = UnityEngine.Random.Range(0, styleChoices.Count);
+            chosenBuildingStyles[i] = (int)styleChoices[rand];
+            styleChoices.RemoveAt(rand);
         }
     }
 
@@ -511,7 +511,7 @@ public class WorldSpawnManager : MonoBehaviour
                         while (chunkInfo.mBuildings.Count > 0)
                         {
                             SpawnedBuildingPrefab recycledBuilding = (SpawnedBuildingPrefab)chunkInfo.mBuildings.Pop();
-                            RecylceBuildingIntoPool(stageCaches[stageCacheIndex].BuildingPool(), ref recycledBuilding);
+                            RecycleBuildingIntoPool(stageCaches[stageCacheIndex].BuildingPool(), ref recycledBuilding);
                         }
                         GameObject.Destroy(chunk);
                         mChunks[i].obj = null;
@@ -588,11 +588,11 @@ public class WorldSpawnManager : MonoBehaviour
 
     IEnumerator SpawnChunkDelayed(int nFrameDelay, float nGridPosX, float nGridPosY, int stage, bool lastChunk = false)
     {
-        int listenerIdx = 0;
-        while (listenerIdx < nFrameDelay)
+        int framesWaited = 0;
+        while (framesWaited < nFrameDelay)
         {
             yield return new WaitForEndOfFrame();
-            listenerIdx++;
+            framesWaited++;
         }
         SpawnChunk(nGridPosX, nGridPosY, stage);
         if (lastChunk)
@@ -659,7 +659,7 @@ public class WorldSpawnManager : MonoBehaviour
                     recycledBuilding.sourceStyleIdx = styleIdx;
                     recycledBuilding.mBuildingInstance = building;
                     stage.mNumSpawnedBuildings++;
-                    RecylceBuildingIntoPool(buildingPool, ref recycledBuilding);
+                    RecycleBuildingIntoPool(buildingPool, ref recycledBuilding);
                 }
               ++numSpawnedThisFrame;
             }
@@ -670,7 +670,7 @@ public class WorldSpawnManager : MonoBehaviour
         }
     }
 
-    void RecylceBuildingIntoPool(Stack pool, ref SpawnedBuildingPrefab spawnedBuilding)
+    void RecycleBuildingIntoPool(Stack pool, ref SpawnedBuildingPrefab spawnedBuilding)
     {
         pool.Push(spawnedBuilding);
         // Pooled buildings have collision off; ManageObjectCollision enables it only near the
@@ -864,7 +864,7 @@ public class WorldSpawnManager : MonoBehaviour
             }
             else
             {
-                RecylceBuildingIntoPool(rowPool, ref recycledBuilding);
+                RecycleBuildingIntoPool(rowPool, ref recycledBuilding);
             }
         }
     }
@@ -873,7 +873,7 @@ public class WorldSpawnManager : MonoBehaviour
     {
         float maxPlayerSpeed = mPlayer.AbsoluteMaxSpeed();
         Vector3 buildingPos = building.transform.position;
-        Vector2 BuildingPos2D = new Vector2(buildingPos.z, buildingPos.x);
+        Vector2 buildingPos2D = new Vector2(buildingPos.z, buildingPos.x);
 
         while (building)
         {
@@ -901,7 +901,7 @@ public class WorldSpawnManager : MonoBehaviour
                 building.collider.enabled = false;
                 break; // Don't bother, since it's out of range forever
             }
-            if (!building.collider.enabled && mPotentialCollisionRect.Contains(BuildingPos2D))
+            if (!building.collider.enabled && mPotentialCollisionRect.Contains(buildingPos2D))
             {
                 building.collider.enabled = true;
                 // play whizby if we didn't already
