@@ -29,7 +29,7 @@ using UnityEngine;
 			if(dt > logInterval)
 			{
 				mFrameCountStartTime = t;
-				mFps = (float) mFrameCount / dt;
+				mFps = mFrameCount / dt;
 				mFrameCount = 0;
 			}
 		

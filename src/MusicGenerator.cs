@@ -344,7 +344,7 @@ public class MusicGenerator : MonoBehaviour
 			}
 		}
 		
-		if(DebugDisplay == true) 
+		if(DebugDisplay)
 			GameState.Instance().mPlayer.SetPlayerMessage("beat: " + BeatCount);
 	}
 	

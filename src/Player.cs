@@ -936,14 +936,11 @@ public class Player : MonoBehaviour
         // Apply strafe friction
         currentLateral *= (1.0f - PERSEC * strafeBrakeFriction);
 
-        float InputTarget;
-
-        InputTarget = InputAccelRight;
         //Store the current turn for gyro affect in Update
         mTurnAccel = InputAccelRight;
 
         // smoothing towards hit/vector target
-        float smoothInputTarget = InputTarget;
+        float smoothInputTarget = InputAccelRight;
         float inputSmoothingFactor = Mathf.Min(1.0f, Mathf.Abs(currentLateral / maxStrafeSpeed));
 
         // When steering against the current sideways motion, input is amplified by up to 1 +
@@ -1251,7 +1248,7 @@ public class Player : MonoBehaviour
 
         AddPoints(totalPoints);
 
-        base.GetComponent<RaceTheSunHUD>().AddFloatingText(new Vector2(0.5f, 0.4f), "+" + (totalPoints * mStatsTemplate.GetScoreMultiplier(mStats)));
+        GetComponent<RaceTheSunHUD>().AddFloatingText(new Vector2(0.5f, 0.4f), "+" + (totalPoints * mStatsTemplate.GetScoreMultiplier(mStats)));
     }
 
     private void AddPoints(float points)

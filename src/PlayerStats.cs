@@ -600,7 +600,7 @@ public class PlayerStats : MonoBehaviour
 
 	public static string GetObjectiveComparisonDesc(int val)
 	{
-		return "" + val.ToString("n0");
+		return val.ToString("n0");
 	}
 
 	public static string GetObjectiveTypeDescr(PlayerObjective obj)

@@ -600,7 +600,7 @@ public class RaceTheSunHUD : MonoBehaviour
     if (curJump > 0)
     {
       GUI.DrawTextureWithTexCoords (new Rect (0.0f, h - 380.0f, 100.0f, 100.0f), mJumpPowerupTex, new Rect (0, 0, 1, 1));
-      GUI.Label (new Rect (0.0f, h - 380.0f, 100.0f, 100.0f), "" + curJump, "playermessage");
+      GUI.Label (new Rect (0.0f, h - 380.0f, 100.0f, 100.0f), curJump.ToString (), "playermessage");
     }
     
     DrawAllAbilities (w, h, guiScaleFactor, false);
@@ -698,7 +698,7 @@ public class RaceTheSunHUD : MonoBehaviour
     int activeAbilityCount = 0;
     // Three ability slots are read; a value of -1 marks an empty slot. All slots share one rect
     // position, so the icons overlap.
-    for (int i = 0; i < 3; ++i)
+    for (int i = 0; i < mPlayer.Stats ().mAssignedAbilities.Length; ++i)
     {
       int curAbility = mPlayer.Stats ().mAssignedAbilities [i];
       if (curAbility == -1)
@@ -770,9 +770,7 @@ public class RaceTheSunHUD : MonoBehaviour
               ItemUnlock unlock = stats.GetItemUnlock (stats.mAbilityDefs [i].Item);
               if (unlock != null)
               {
-                string name = unlock.mItemName;
-                  
-                tooltip = name + ": " + stats.mAbilityDefs [i].Description;
+                tooltip = unlock.mItemName + ": " + stats.mAbilityDefs [i].Description;
               }
             }
           }

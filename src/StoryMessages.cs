@@ -21,8 +21,6 @@ public class StoryMessages : MonoBehaviour
 	{
 		// Range with int bounds excludes the maximum, so any index is valid; an empty array makes
 		// this throw.
-		string message = StringManager.GetString(BuiltInMessages[Random.Range(0, BuiltInMessages.Length)]);
-
-		return message;
+		return StringManager.GetString(BuiltInMessages[Random.Range(0, BuiltInMessages.Length)]);
 	}
 }

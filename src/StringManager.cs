@@ -23,7 +23,7 @@ public class StringManager : MonoBehaviour
 			XMLParser xmlp = new XMLParser();
 			XMLNode root = xmlp.Parse(ta.text);
 			
-			XMLNode resNode = (XMLNode)(root.GetNodeList("resources"))[0];
+			XMLNode resNode = (XMLNode)root.GetNodeList("resources")[0];
 			XMLNodeList strList = resNode.GetNodeList("string");
 
 			stringDict = new Dictionary<string, string>(strList.Count);

@@ -144,7 +144,7 @@ public class WorldSpawnManager : MonoBehaviour
         PickBuildingClasses();
 
 		stageCaches = new WorldStage[1];
-		for (int i = 0; i < 1; ++i)
+		for (int i = 0; i < stageCaches.Length; ++i)
 		{
 			WorldStage worldCache = new WorldStage();
 			stageCaches[i] = worldCache;
@@ -210,13 +210,13 @@ public class WorldSpawnManager : MonoBehaviour
                     int totalSpace = x * z;
                     pi.mSpacesToOccupy = new GridPoint[totalSpace];
                     // point builder
-                    int col = 0 - (int)z / 2;
-                    int row = 0 - (int)x / 2;
+                    int col = 0 - z / 2;
+                    int row = 0 - x / 2;
 
                     int ind = 0;
                     for (int outerI = 0; outerI < x; ++outerI)
                     {
-                        col = 0 - (int)z / 2;
+                        col = 0 - z / 2;
                         for (int innerI = 0; innerI < z; ++innerI)
                         {
                             pi.mSpacesToOccupy[ind] = new GridPoint(row, col);
@@ -248,7 +248,7 @@ public class WorldSpawnManager : MonoBehaviour
         int numChosenStyles = 3;
         // Exactly three styles are drawn without replacement, so at least three style slots must
         // exist across the building classes.
-        chosenBuildingStyles = new int[3];
+        chosenBuildingStyles = new int[numChosenStyles];
 
         for (int i = 0; i < numChosenStyles; ++i)
         {
@@ -606,7 +606,7 @@ public class WorldSpawnManager : MonoBehaviour
         WorldStage stage = stageCaches[stageCacheIndex];
 		// Linear difficulty growth per stage, capped at mMaxBuildingsPerChunk; e.g. start 20,
 		// increase 0.25, stage 4 gives 40. Cloud stages use 75% of that.
-		int staticSpawnAmt = Mathf.Min(mMaxBuildingsPerChunk, (int)((float)mStartBuildingsPerChunk * (1.0f + (float)stageIdx * mDifficultyIncreasePerStage)));
+		int staticSpawnAmt = Mathf.Min(mMaxBuildingsPerChunk, (int)(mStartBuildingsPerChunk * (1.0f + stageIdx * mDifficultyIncreasePerStage)));
         if (mSpawnCloudsThisRound)
         {
             staticSpawnAmt = (int)(staticSpawnAmt * 0.75f);
@@ -625,7 +625,7 @@ public class WorldSpawnManager : MonoBehaviour
         int numBuildings = stage.mBuildingsPerChunk * NUM_CHUNKS;
         Vector3 recycledSpot = new Vector3(-5000f, -1000f, 0f);
 
-        Stack buildingPool = (Stack)stage.BuildingPool();
+        Stack buildingPool = stage.BuildingPool();
         int numPrefabs = stage.mBuildingPrefabIndices.Length;
         while (stage.mNumSpawnedBuildings < numBuildings)
         {
@@ -922,7 +922,7 @@ public class WorldSpawnManager : MonoBehaviour
         float whizByLeadIn = 0.1f;
         // Sound starts slightly before the player passes the building.
         yield return new WaitForSeconds(Mathf.Max(0f, timeToPass - whizByLeadIn));
-        (whizbyObj.audio).Play();
+        whizbyObj.audio.Play();
         yield return new WaitForSeconds(0.75f);
         GameObject.Destroy(whizbyObj);
     }
@@ -1023,7 +1023,7 @@ public class WorldSpawnManager : MonoBehaviour
         sh.cam = Camera.main;
         sh.theLight = mSunPivot.mSunLight;
         sh.plane = mShadowPlaneObj.transform;
-        if ((bool)mesh)
+        if (mesh)
         {
             sh.objToProjectRenderer = mesh;
         }
