@@ -19,7 +19,7 @@ public class BuildingPrefabInfo
 	public GameObject Prefab;
 	
 	/// <summary>
-	/// Relative weight among styles; zero presumably never picks the prefab.
+	/// Relative weight among styles; zero never picks the prefab.
 	/// </summary>
 	public int Frequency = 1;
 

@@ -166,7 +166,7 @@ public class GameState : MonoBehaviour {
 		// the round twice.
 		if (mCurrentState != CurrentGameState.GS_GameOver)
 		{
-			Debug.Log("GameStae.RoundEnd()");
+			Debug.Log("GameState.RoundEnd()");
 			
 			SetGameState(CurrentGameState.GS_GameOver);
 		

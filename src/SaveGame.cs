@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Wrapper to let us easily edit the save/load system
-/// I could easily convert this to an .ini file saver/loader instead of this PlayerPrefabs system
+/// I could easily convert this to an .ini file saver/loader instead of this PlayerPrefs system
 /// At this point, it's just a wrapper
 /// </summary>
 

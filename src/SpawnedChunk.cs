@@ -8,10 +8,8 @@ public class SpawnedChunk
 	
 	
 	// buildings this chunk has leased out to the world spawn manager
+	// Stack holds untyped objects, so callers cast what they pop.
 	public Stack mBuildings;
 	public int mSourceStage;
-	/// <summary>
-	/// Stack holds untyped objects, so callers cast what they pop.
-	/// </summary>
 	public byte[] chunkSpawnedBits;
 }

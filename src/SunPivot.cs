@@ -196,7 +196,6 @@ public class SunPivot : MonoBehaviour
 				float thisRate = deltaRot / Time.deltaTime;
 				
 				//have some damping - hopefully the last line renderer actually applied to the sprite
-				//not sure what that means honestly.
 				float smoothingDamping = 5.0f * Time.deltaTime;
 				// An exponential moving average; at 60 fps each frame contributes about 8 percent.
 				rotRateSmoothed = (thisRate * smoothingDamping) + (rotRateSmoothed * (1.0f - smoothingDamping));

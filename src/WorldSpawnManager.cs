@@ -466,19 +466,19 @@ public class WorldSpawnManager : MonoBehaviour
             mSpawnCloudsThisRound = false;
         }
 
-        // 2. Swap out Building classes (change SpawnChunk, SpawnRow logic)
+        // Swap out Building classes (change SpawnChunk, SpawnRow logic)
         WorldStage stage = stageCaches[stageCacheIndex];
         if (stage.mBuildingPrefabIndices == null)
         {
             SetupBuildingPrefabList(stage, currentStage);
         }
-        // 2.1 PreSpawn all buildings in stage up to cache size
+        // PreSpawn all buildings in stage up to cache size
         if (!stage.IsPreSpawned())
         {
             PreSpawnBuildingsForStage(currentStage, true);
         }
 
-        // 3. Update player speed and world spawn manager
+        // Update player speed and world spawn manager
         if (mPlayer)
         {
             mPlayer.AdvanceToStage(currentStage);
