@@ -1135,7 +1135,7 @@ public class Player : MonoBehaviour
                 LerpCameraAspect(mCameraDefaultAspect + 0.4f, 0.4f);
 
                 maxSpeedTarget = maxSpeedDefault * mPowerupBoostMaxSpeedScale;
-                EnabledBoosters(true);
+                EnableBoosters(true);
 
                 SetPlayerMessage("Daylight Extended!", 1.0f, 0, true);
                 GameState.Instance().spawnManager.sunPivot.GotSpeedBoost();
@@ -1269,7 +1269,7 @@ public class Player : MonoBehaviour
         }
     }
 
-    private void EnabledBoosters(bool bEnabled)
+    private void EnableBoosters(bool bEnabled)
     {
         foreach (MeshRenderer mr in mBoosterTrailPlanes)
         {
@@ -1280,7 +1280,7 @@ public class Player : MonoBehaviour
     private void EndBooster()
     {
         maxSpeedTarget = maxSpeedDefault;
-        EnabledBoosters(false);
+        EnableBoosters(false);
 
         if (!bDead)
         {
